@@ -42,8 +42,8 @@ namespace TokenCollector
 
                             if (kv3.Key.ToLower().Trim() == "abilityspecial" && kv3.Children.Count > 0)
                             {
-                                // Sized one slot per special entry plus the three fixed keys; an
-                                // entry with several var_type lines would overflow it.
+                                // Sized one slot per special entry plus the three fixed keys;
+                                // each entry gives one key, from its first key that is not var_type.
                                 VarType = new String[kv3.Children.Count + 3];
                                 int index = 3;
                                 foreach (KeyValue kvpm in kv3.Children)
@@ -52,12 +52,11 @@ namespace TokenCollector
                                     {
                                         if (kv4.Key == null)
                                             continue;
-                                        if (kv4.Key.Trim().ToLower() != "var_type")
+                                        if (kv4.Key.Trim().ToLower() == "var_type")
                                             continue;
-                                        // Uses kv4.Key, which is always "var_type" here, so every
-                                        // special yields the same key for the ability.
                                         VarType[index] = String.Format("DOTA_Tooltip_ability_{0}_{1}", kv2.Key, kv4.Key);
                                         index++;
+                                        break;
                                     }
                                 }
                             }

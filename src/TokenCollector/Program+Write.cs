@@ -45,7 +45,11 @@ namespace TokenCollector
                     lines.Add("");
                 }
 
-                if (!child.IsSection && !child.IsEmpty)
+                if (child.IsComment)
+                {
+                    lines.Add(GetTabs(numOfTabs + 1) + "//" + child.Comment);
+                }
+                else if (!child.IsSection && !child.IsEmpty)
                 {
                     // Pads so values line up near column 80 at tab width 4; e.g. a 10-char key
                     // gives 20 - (12/4) = 17 tabs. Integer division already happens before Floor,
