@@ -94,11 +94,15 @@ namespace KVLib
 					newKeyValue.Parent = retKV;
 					retKV.Children.Add(newKeyValue);
 				}
-				else if(innerComment != null)//Pure comment line
+				else if(innerComment != null)//Pure comment line, or a brace with a trailing comment
 				{
 					newKeyValue.Comment = innerComment;
 					newKeyValue.Parent = retKV;
 					retKV.Children.Add(newKeyValue);
+					if (nextLine.Contains("}"))
+					{
+						return;
+					}
 				}
 				else//Brace or other line without key, value or comment
 				{

@@ -174,7 +174,7 @@ namespace TokenCollector.Tests
         [Fact]
         public void KVParserReadsATreeUnderRoot()
         {
-            Put("sample.txt", "\"lang\" // top\n{\n\t// note\n\t\"Language\"\t\"English\" // tail\n\n\t\"Tokens\"\n\t{\n\t}\n}\n");
+            Put("sample.txt", "\"lang\" // top\n{\n\t// note\n\t\"Language\"\t\"English\" // tail\n\n\t\"Tokens\"\n\t{\n\t} // end\n}\n");
 
             KeyValue root = KVParser.ParseKVFromFile(Path.Combine(Addon, "sample.txt"));
 
@@ -194,7 +194,7 @@ namespace TokenCollector.Tests
             Assert.Equal("Tokens", tokens.Key);
             Assert.Same(lang, tokens.Parent);
             Assert.Equal(2, tokens.Children.Count);
-            Assert.True(tokens.Children[1].IsEmpty);
+            Assert.Equal(" end", tokens.Children[1].Comment);
             Assert.True(lang.Children[4].IsEmpty);
         }
 
