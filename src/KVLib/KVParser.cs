@@ -39,13 +39,12 @@ namespace KVLib
 				String nextLine = lines[index].Trim();
 				// The cursor advances before parsing so the recursive call for a section starts on
 				// the line after its key.
-				index = (index + 1); //Since there is no pointer, I havho have to add this place to move array index next step
+				index = index + 1; //Since there is no pointer, I have to add this place to move array index next step
 				if (nextLine.Trim() == "")
 				{
 					continue;
 				}
 				KeyValue newKeyValue = new KeyValue();
-				int retDepth = retKV.Depth;
 
 				String innerKey = null;
 				String innerValue = null;
@@ -54,16 +53,16 @@ namespace KVLib
 				int firstQuote = -1;
 				int secondQuote = -1;
 				int thirdQuote = -1;
-				int forthQuote = -1;
-				int commentQuoteStart = -1;
-				int commentQuoteEnd = -1;
+				int fourthQuote = -1;
+				int commentStart = -1;
+				int commentEnd = -1;
 				// Everything after the first "//" is taken as comment, even inside quotes, so a
 				// value containing "//" is cut short.
 				if (nextLine.Contains("//"))
 				{
-					commentQuoteStart = nextLine.IndexOf("//") + 2;
-					commentQuoteEnd = nextLine.Length;
-					innerComment = nextLine.Substring(commentQuoteStart, commentQuoteEnd - commentQuoteStart); //Found a comment. Trim it down from line. So comment can be at the end of line
+					commentStart = nextLine.IndexOf("//") + 2;
+					commentEnd = nextLine.Length;
+					innerComment = nextLine.Substring(commentStart, commentEnd - commentStart); //Found a comment. Trim it down from line. So comment can be at the end of line
 					nextLine = nextLine.Remove(nextLine.IndexOf("//"));
 				}
 				// Key and value are the texts between quotes 1-2 and 3-4; a line with one quoted
@@ -75,8 +74,8 @@ namespace KVLib
 					innerKey = nextLine.Substring(firstQuote + 1, secondQuote - firstQuote - 1);
 					thirdQuote = nextLine.IndexOf("\"", secondQuote + 1); 
 				}
-				if (thirdQuote >= 0) { forthQuote = nextLine.IndexOf("\"", thirdQuote + 1); }
-				if (forthQuote >= 0) { innerValue = nextLine.Substring(thirdQuote + 1, forthQuote - thirdQuote - 1); }
+				if (thirdQuote >= 0) { fourthQuote = nextLine.IndexOf("\"", thirdQuote + 1); }
+				if (fourthQuote >= 0) { innerValue = nextLine.Substring(thirdQuote + 1, fourthQuote - thirdQuote - 1); }
 				if (innerKey != null && innerValue == null)//Section Start
 				{
 					newKeyValue.Key = innerKey;
