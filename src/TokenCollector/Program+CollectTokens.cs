@@ -26,15 +26,15 @@ namespace TokenCollector
                     {
                         if (!kv2.HasChildren)
                             continue;
-                        // Name, description and lore keys are fixed at slots 0-2 of VarType;
+                        // Name, description and lore keys are fixed at slots 0-2 of AbilityTokens;
                         // specials start at slot 3.
-                        String Description = String.Format("DOTA_Tooltip_ability_{0}", kv2.Key);
+                        String Name = String.Format("DOTA_Tooltip_ability_{0}", kv2.Key);
                         String Lore = String.Format("DOTA_Tooltip_ability_{0}_Lore", kv2.Key);
-                        String DescriptionInner = String.Format("DOTA_Tooltip_ability_{0}_Description", kv2.Key);
+                        String Description = String.Format("DOTA_Tooltip_ability_{0}_Description", kv2.Key);
                         // Defaults keep the arrays non-null for entries without AbilitySpecial or
                         // Modifiers blocks.
-                        String[] VarType = new String[3];
-                        String[] Modifier = new String[1];
+                        String[] AbilityTokens = new String[3];
+                        String[] ModifierTokens = new String[1];
                         foreach (KeyValue kv3 in kv2.Children)
                         {
                             if (kv3.Key == null || !kv3.HasChildren)
@@ -44,17 +44,17 @@ namespace TokenCollector
                             {
                                 // Sized one slot per special entry plus the three fixed keys;
                                 // each entry gives one key, from its first key that is not var_type.
-                                VarType = new String[kv3.Children.Count + 3];
+                                AbilityTokens = new String[kv3.Children.Count + 3];
                                 int index = 3;
-                                foreach (KeyValue kvpm in kv3.Children)
+                                foreach (KeyValue special in kv3.Children)
                                 {
-                                    foreach (KeyValue kv4 in kvpm.Children)
+                                    foreach (KeyValue kv4 in special.Children)
                                     {
                                         if (kv4.Key == null)
                                             continue;
                                         if (kv4.Key.Trim().ToLower() == "var_type")
                                             continue;
-                                        VarType[index] = String.Format("DOTA_Tooltip_ability_{0}_{1}", kv2.Key, kv4.Key);
+                                        AbilityTokens[index] = String.Format("DOTA_Tooltip_ability_{0}_{1}", kv2.Key, kv4.Key);
                                         index++;
                                         break;
                                     }
@@ -63,41 +63,41 @@ namespace TokenCollector
                             if (kv3.Key.ToLower().Trim() == "modifiers" && kv3.Children.Count > 0)
                             {
                                 // Two keys per modifier: name and _Description.
-                                Modifier = new String[kv3.Children.Count * 2];
-                                int index2 = 0;
+                                ModifierTokens = new String[kv3.Children.Count * 2];
+                                int modifierIndex = 0;
 
-                                foreach (KeyValue kvpm in kv3.Children)
+                                foreach (KeyValue modifier in kv3.Children)
                                 {
-                                    if (kvpm.Key == "" || kvpm.Key == null)//May happen. modifier section has no key. It's valid
+                                    if (modifier.Key == "" || modifier.Key == null)//May happen. modifier section has no key. It's valid
                                         continue;
-                                    Modifier[index2] = String.Format("DOTA_Tooltip_{0}", kvpm.Key);
-                                    Modifier[index2 + 1] = Modifier[index2] + "_Description";
-                                    index2 = index2 + 2;
+                                    ModifierTokens[modifierIndex] = String.Format("DOTA_Tooltip_{0}", modifier.Key);
+                                    ModifierTokens[modifierIndex + 1] = ModifierTokens[modifierIndex] + "_Description";
+                                    modifierIndex = modifierIndex + 2;
                                 }
 
                             }
                         }
-                        VarType[0] = Description;
-                        VarType[1] = DescriptionInner;
-                        VarType[2] = Lore;
+                        AbilityTokens[0] = Name;
+                        AbilityTokens[1] = Description;
+                        AbilityTokens[2] = Lore;
 
                         // Null slots left by skipped entries are dropped while concatenating, so
                         // Tokens may end with trailing nulls, skipped below.
-                        String[] Tokens = new String[VarType.Length + Modifier.Length];
-                        int index3 = 0;
-                        foreach (String str in VarType)
+                        String[] Tokens = new String[AbilityTokens.Length + ModifierTokens.Length];
+                        int tokenCount = 0;
+                        foreach (String str in AbilityTokens)
                         {
                             if (str == null)
                                 continue;
-                            Tokens[index3] = str;
-                            index3++;
+                            Tokens[tokenCount] = str;
+                            tokenCount++;
                         }
-                        foreach (String str in Modifier)
+                        foreach (String str in ModifierTokens)
                         {
                             if (str == null)
                                 continue;
-                            Tokens[index3] = str;
-                            index3++;
+                            Tokens[tokenCount] = str;
+                            tokenCount++;
                         }
                         foreach (String str in Tokens)
                         {
