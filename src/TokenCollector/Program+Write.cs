@@ -52,13 +52,12 @@ namespace TokenCollector
                 else if (!child.IsSection && !child.IsEmpty)
                 {
                     // Pads so values line up near column 80 at tab width 4; e.g. a 10-char key
-                    // gives 20 - (12/4) = 17 tabs. Integer division already happens before Floor,
-                    // and long keys are clamped to one tab.
-                    int numOfTabs2 = 20 - (int)Math.Floor((double)((child.Key.Length + 2) / 4));
+                    // gives 20 - (12/4) = 17 tabs, and long keys are clamped to one tab.
+                    int numOfTabs2 = 20 - (child.Key.Length + 2) / 4;
                     if (numOfTabs2 <= 0) {
                         numOfTabs2 = 1;
                     }
-                    lines.Add(GetTabs((numOfTabs + 1)) + "\"" + child.Key + "\"" + GetTabs(numOfTabs2) + "\"" + child.Value + "\"" + (child.Comment == null ? "" : ("//" + child.Comment)));
+                    lines.Add(GetTabs(numOfTabs + 1) + "\"" + child.Key + "\"" + GetTabs(numOfTabs2) + "\"" + child.Value + "\"" + (child.Comment == null ? "" : ("//" + child.Comment)));
                 }
 
                 // A section child recurses one level deeper; the depth is restored afterwards for
