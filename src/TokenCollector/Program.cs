@@ -145,13 +145,13 @@ namespace TokenCollector
                     // Abilities and items share one collector since both use the same
                     // DOTA_Tooltip_ability_ key scheme.
                     CollectAbilityTokens(Environment.CurrentDirectory + FileStructure.AbilityCustom);
-                    CollectAbilityTokens(Environment.CurrentDirectory + @"\scripts\npc\npc_items_custom.txt");
+                    CollectAbilityTokens(Environment.CurrentDirectory + FileStructure.ItemsCustom);
 
 
                     // The output tree is rebuilt from scratch: only Language and the Tokens list
                     // survive, so other sections in the original file are dropped.
-                    KeyValue Tabs1 = new KeyValue("lang", null, "These tokens are auto collect by Tokens Collector.");
-                    KeyValue Tabs2 = new KeyValue("lang", null, "These tokens are auto collect by Tokens Collector.");
+                    KeyValue langEnglish = new KeyValue("lang", null, "These tokens are auto collect by Tokens Collector.");
+                    KeyValue langSChinese = new KeyValue("lang", null, "These tokens are auto collect by Tokens Collector.");
                     KeyValue english = new KeyValue("Language", "English");
                     KeyValue sChinese = new KeyValue("Language", "SChinese");
                     KeyValue tokensEnglish = new KeyValue("Tokens");
@@ -163,24 +163,24 @@ namespace TokenCollector
                         tokensEnglish.Children.Add(KVInner);
                     }
 
-                    Tabs1.Children.Add(english);
-                    Tabs1.Children.Add(tokensEnglish);
+                    langEnglish.Children.Add(english);
+                    langEnglish.Children.Add(tokensEnglish);
                     if (CreateChinese)
                     {
                         foreach (KeyValue KVInner in SChineseTokens)
                         {
                             tokensSChinese.Children.Add(KVInner);
                         }
-                        Tabs2.Children.Add(sChinese);
-                        Tabs2.Children.Add(tokensSChinese);
+                        langSChinese.Children.Add(sChinese);
+                        langSChinese.Children.Add(tokensSChinese);
                     }
                     // Deletion is required because WriteToFile appends.
                     System.IO.File.Delete(Environment.CurrentDirectory + @"\resource\addon_english.txt");
                     if (CreateChinese)
                         System.IO.File.Delete(Environment.CurrentDirectory + @"\resource\addon_schinese.txt");
-                    WriteToFile(Tabs1, Environment.CurrentDirectory + @"\resource\addon_english.txt");
+                    WriteToFile(langEnglish, Environment.CurrentDirectory + @"\resource\addon_english.txt");
                     if (CreateChinese)
-                        WriteToFile(Tabs2, Environment.CurrentDirectory + @"\resource\addon_schinese.txt");
+                        WriteToFile(langSChinese, Environment.CurrentDirectory + @"\resource\addon_schinese.txt");
                     // The count sums English and Chinese additions, so one missing key in both
                     // files counts twice.
                     Console.WriteLine("已完成读取！！！总共增加Tokens" + CollectedTokensCount + "个！！");
